@@ -28,10 +28,10 @@ fec3 25 0
     readonly string path = Path.GetTempFileName();
     GUI gui;
 
-    // Writes the board file and shows the program's window on it.
+    // Writes the board file (none for null) and shows the program's window on it.
     void Start(string board)
     {
-        File.WriteAllText(path, board);
+        if (board == null) File.Delete(path); else File.WriteAllText(path, board);
         Environment.SetEnvironmentVariable("USB2ANY_BOARD", path);
         gui = new GUI();
         gui.Show();
@@ -78,10 +78,7 @@ fec3 25 0
     [Fact]
     public void Start_without_a_board_stays_up_and_says_not_connected()
     {
-        File.Delete(path);
-        Environment.SetEnvironmentVariable("USB2ANY_BOARD", path);
-        gui = new GUI();
-        gui.Show();
+        Start(null);
         Assert.True(gui.Visible);
         Assert.StartsWith("Not connected", Text("label_Status"));
     }
