@@ -12,7 +12,7 @@ namespace EVTARIX.obvoDex.EVM
         private TabPage tabPage_Main, tabPage_LM3642, tabPage_Factory;
         private Button button_GPIO_Read, button_SPI_Read, button_FirmwareVersion_Read, button_MSP430_ReadWord, button_MSP430_ReadByte,
             button_UART_Read, button_Power_Read, button_ADC_Read, button_FEC_Read, button_read_lm3642, button_MFG_Run;
-        private TextBox textBox_i2c_lm3642, textBox_read_lm3642, textBox_I2C_BytesRead, textBox_Flags, textBox170,
+        private TextBox textBox_i2c_lm3642, textBox_read_lm3642, textBox_I2C_BytesRead, textBox_Flags, textBox_reg00_lm3642,
             textBoxGPIO0, textBoxGPIO1, textBoxGPIO2, textBoxGPIO3, textBoxGPIO4, textBoxGPIO5, textBoxGPIO6,
             textBoxGPIO7, textBoxGPIO8, textBoxGPIO9, textBoxGPIO10, textBoxGPIO11, textBoxGPIO12,
             textBox_SPI_CharactersRead, textBox_MSP430_Address, textBox_UART_CharactersRead,
@@ -75,7 +75,7 @@ namespace EVTARIX.obvoDex.EVM
             button_read_lm3642.Click += button_read_lm3642_Click;
             Row(lm3642, "Bytes read", textBox_I2C_BytesRead = Log());
             Row(lm3642, "Flags (0x0B)", textBox_Flags = Box(400));
-            Row(lm3642, "Register 0x00", textBox170 = Box());
+            Row(lm3642, "Register 0x00", textBox_reg00_lm3642 = Box());
 
             var factory = Panel(tabPage_Factory);
             Row(factory, "Self-test", button_MFG_Run = new Button { Text = "Run" });

@@ -57,7 +57,7 @@ namespace EVTARIX.obvoDex.EVM
                                 // Register 0x00 is copied into its own display box as well.
                                 case 0x00: //0x0
                                     {
-                                        textBox170.Text = reg_data;
+                                        textBox_reg00_lm3642.Text = reg_data;
                                     }
                                     break;
                             } // end of switch

@@ -169,11 +169,11 @@ fec3 25 0
     {
         Start(Board);
         Field<TextBox>("textBox_i2c_lm3642").Text = "00";
-        Assert.Equal("1A", Read("tabPage_LM3642", "button_read_lm3642", "textBox170"));
+        Assert.Equal("1A", Read("tabPage_LM3642", "button_read_lm3642", "textBox_reg00_lm3642"));
         Field<TextBox>("textBox_i2c_lm3642").Text = "05";
         Click("tabPage_LM3642", "button_read_lm3642");
         Assert.True(Until(() => Text("textBox_I2C_BytesRead") == "1A \r\n\r\n"), Text("textBox_I2C_BytesRead"));
-        Assert.Equal(new[] { "05", "1A", "1A" }, new[] { Text("textBox_i2c_lm3642"), Text("textBox_read_lm3642"), Text("textBox170") });
+        Assert.Equal(new[] { "05", "1A", "1A" }, new[] { Text("textBox_i2c_lm3642"), Text("textBox_read_lm3642"), Text("textBox_reg00_lm3642") });
     }
 
     [Theory]
